@@ -1,0 +1,4 @@
+using System.Windows;
+using CommunityToolkit.Mvvm.ComponentModel;
+
+namespace FontWerk.Models;
