@@ -239,7 +239,7 @@ public sealed class FontFileInfo : ObservableObject
     /// Counts both system-wide and per-user installations; every other source kind is treated as
     /// not installed.
     /// </summary>
-    public bool IsInstalled => SourceKind is FontSourceKind.InstalledSystemFont or FontSourceKind.InstalledUserFont;
+    public bool IsInstalled => SourceKind is FontSourceKind.WindowsFonts or FontSourceKind.UserFonts;
 
     public bool IsTemporarilyActive
     {

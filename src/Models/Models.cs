@@ -120,7 +120,7 @@ public sealed class UpdateCheckResult
     /// Gibt an, ob die Update-Pruefung fehlgeschlagen ist.
     /// </summary>
     public bool IsError =>
-        Status is UpdateCheckStatus.FetchFailed or UpdateCheckStatus.InvalidResponse or UpdateCheckStatus.Failed;
+        Status is UpdateCheckStatus.Failed or UpdateCheckStatus.InvalidManifest;
 
     /// <summary>
     /// Die aktuell laufende Version.

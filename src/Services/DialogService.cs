@@ -315,7 +315,7 @@ public sealed class DialogService : IDialogService
 /// Holds the colour the dialog returned; a null result from the service means the user cancelled,
 /// not that no colour was chosen.
 /// </summary>
-public sealed record FolderColorDialogResult(string ColorHex);
+public sealed record FolderColorDialogResult(string? ColorHex);
 
 /// <summary>
 /// Serves both as the values fed into the metadata dialog and as what it returns; every field is

@@ -5,6 +5,7 @@
  * last-write time and length stay the same. A failed analysis becomes a result that carries an
  * error message, while cancellation propagates as an exception.
  */
+using System.IO;
 using FontWerk.Models;
 
 namespace FontWerk.Services;

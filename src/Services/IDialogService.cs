@@ -24,7 +24,7 @@ public interface IDialogService
         string prompt,
         string initialName);
 
-    FolderColorDialogResult ShowFolderColorDialog(
+    FolderColorDialogResult? ShowFolderColorDialog(
         string title,
         string? currentColorHex);
 
@@ -32,7 +32,7 @@ public interface IDialogService
     /// The current metadata goes in as the same type that comes back, so one value carries both the
     /// starting state and the answer.
     /// </summary>
-    FolderMetadataDialogResult ShowFolderMetadataDialog(
+    FolderMetadataDialogResult? ShowFolderMetadataDialog(
         string title,
         FolderMetadataDialogResult currentMetadata);
 

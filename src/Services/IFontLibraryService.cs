@@ -32,7 +32,7 @@ public interface IFontLibraryService
 
     Task SetFolderColorAsync(
         long folderId,
-        string colorHex,
+        string? colorHex,
         CancellationToken cancellationToken = default);
 
     Task SetFolderAutoActivateAsync(

@@ -69,8 +69,7 @@ public sealed class ManifestUpdateService : IUpdateService
             return CreateResult(UpdateCheckStatus.DelegatedToStore, currentVersion);
         }
 
-        if (_options.DistributionChannel is DistributionChannel.WindowsPackageManager
-            or DistributionChannel.IntuneLob)
+        if (_options.DistributionChannel is DistributionChannel.EnterpriseManaged)
         {
             return CreateResult(UpdateCheckStatus.DelegatedToEnterprise, currentVersion);
         }

@@ -16,7 +16,6 @@ using System.IO;
 using System.Windows;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using FontWerk.Localization;
 using FontWerk.Models;
 using FontWerk.Services;
 

@@ -218,7 +218,7 @@ public partial class MainViewModel : ObservableObject
                 // it.
                 font.IsActivationChanging = true;
                 RefreshActivationBindings();
-                bool deactivated = await DeactivateFontAsync(font, showErrors: true, updateStatus: true, refreshPreview: false);
+                bool deactivated = await DeactivateFontAsync(font, removePersistedRequest: true, suppressStatus: false, respectSharedActivation: false);
                 // If deactivation fails, the removal stops with its own error. completed stays
                 // false, so the library and settings are left unchanged.
                 if (!deactivated)
@@ -473,7 +473,7 @@ public partial class MainViewModel : ObservableObject
                 // An active font is deactivated before its file is deleted. If deactivation fails,
                 // the method returns early: the file and references stay, and completed stays
                 // false.
-                bool deactivated = await DeactivateFontAsync(font, showErrors: true, updateStatus: true, refreshPreview: false);
+                bool deactivated = await DeactivateFontAsync(font, removePersistedRequest: true, suppressStatus: false, respectSharedActivation: false);
                 if (!deactivated)
                 {
                     _dialogService.ShowError(

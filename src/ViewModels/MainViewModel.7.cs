@@ -144,7 +144,7 @@ public partial class MainViewModel : ObservableObject
             // The trailing separator makes the URI name a directory. Without it, relative
             // references such as "./#Name" would resolve against the parent folder instead.
             var baseDirectory = new Uri($"{previewDirectory}{Path.DirectorySeparatorChar}", UriKind.Absolute);
-            var families = Fonts.GetFontFamilies(baseDirectory).ToList();
+            var families = System.Windows.Media.Fonts.GetFontFamilies(baseDirectory).ToList();
             // Each family is tested against the font's name candidates; the first match wins, in
             // enumeration order.
             var matchedFamily = families.FirstOrDefault(family => MatchesFontFamily(family, font));

@@ -7,6 +7,7 @@
  * then set a localized status text. The font commands set the font's IsActivationChanging flag
  * around temporary activation so that it cannot be started twice.
  */
+using System.IO;
 using CommunityToolkit.Mvvm.Input;
 using FontWerk.Models;
 using FontWerk.Services;
@@ -345,9 +346,9 @@ public partial class MainViewModel
         var defaultName = _localizationService.GetString("Folders.NewDefaultName", "Neuer Ordner");
 
         var name = _dialogService.ShowFolderNameDialog(
-            titleResourceKey: _localizationService.GetString("Folders.NewTitle", "Ordner anlegen"),
-            promptResourceKey: _localizationService.GetString("Folders.NamePrompt", "Ordnername:"),
-            initialValue: defaultName);
+            title: _localizationService.GetString("Folders.NewTitle", "Ordner anlegen"),
+            prompt: _localizationService.GetString("Folders.NamePrompt", "Ordnername:"),
+            initialName: defaultName);
 
         // A cancelled dialog or a blank name creates nothing. Otherwise the name is trimmed before
         // it is stored.
@@ -374,9 +375,9 @@ public partial class MainViewModel
         var currentName = SelectedFontFolder.Name;
 
         var name = _dialogService.ShowFolderNameDialog(
-            titleResourceKey: _localizationService.GetString("Folders.RenameTitle", "Ordner umbenennen"),
-            promptResourceKey: _localizationService.GetString("Folders.NamePrompt", "Ordnername:"),
-            initialValue: currentName);
+            title: _localizationService.GetString("Folders.RenameTitle", "Ordner umbenennen"),
+            prompt: _localizationService.GetString("Folders.NamePrompt", "Ordnername:"),
+            initialName: currentName);
 
         if (string.IsNullOrWhiteSpace(name))
             return;
@@ -403,8 +404,8 @@ public partial class MainViewModel
         var folderName = SelectedFontFolder.Name;
 
         var result = _dialogService.ShowFolderColorDialog(
-            titleResourceKey: _localizationService.GetString("Folders.ColorTitle", "Farb-Tag wählen"),
-            initialColorHex: SelectedFontFolder.ColorHex);
+            title: _localizationService.GetString("Folders.ColorTitle", "Farb-Tag wählen"),
+            currentColorHex: SelectedFontFolder.ColorHex);
 
         // Null means the dialog was cancelled. A blank ColorHex in a result is still stored, and
         // the status text treats it as removing the colour tag.
@@ -451,8 +452,8 @@ public partial class MainViewModel
         var folderName = SelectedFontFolder.Name;
 
         var confirmed = _dialogService.ShowConfirmation(
-            titleResourceKey: _localizationService.GetString("Folders.DeleteTitle", "Ordner löschen"),
-            messageResourceKey: _localizationService.Format(
+            title: _localizationService.GetString("Folders.DeleteTitle", "Ordner löschen"),
+            message: _localizationService.Format(
                 "Folders.DeleteConfirmFormat",
                 folderName));
 
@@ -480,8 +481,8 @@ public partial class MainViewModel
             return;
 
         var metadata = _dialogService.ShowFolderMetadataDialog(
-            titleResourceKey: _localizationService.GetString("FolderMetadata.DialogTitle", "Projekt-Metadaten bearbeiten"),
-            initialValue: new FolderMetadataDialogResult(
+            title: _localizationService.GetString("FolderMetadata.DialogTitle", "Projekt-Metadaten bearbeiten"),
+            currentMetadata: new FolderMetadataDialogResult(
                 SelectedFontFolder.ProjectName,
                 SelectedFontFolder.CustomerName,
                 SelectedFontFolder.Languages,
@@ -599,9 +600,8 @@ public partial class MainViewModel
             // before and after so that the UI shows the busy state.
             await ActivateFontAsync(
                 font,
-                temporary: true,
-                updateSelection: false,
-                showApiInactiveOperationalWarning: true);
+                persistRequest: true,
+                checkWarnings: true);
         }
         finally
         {
@@ -626,9 +626,7 @@ public partial class MainViewModel
         {
             await DeactivateFontAsync(
                 font,
-                temporary: true,
-                updateSelection: false,
-                showApiInactiveOperationalWarning: true);
+                removePersistedRequest: true);
         }
         finally
         {
@@ -659,17 +657,14 @@ public partial class MainViewModel
             {
                 await DeactivateFontAsync(
                     font,
-                    temporary: true,
-                    updateSelection: false,
-                    showApiInactiveOperationalWarning: true);
+                    removePersistedRequest: true);
             }
             else
             {
                 await ActivateFontAsync(
                     font,
-                    temporary: true,
-                    updateSelection: false,
-                    showApiInactiveOperationalWarning: true);
+                    persistRequest: true,
+                    checkWarnings: true);
             }
         }
         finally

@@ -487,6 +487,12 @@ public partial class MainViewModel
                                    ?? AssignmentFilterOptions.FirstOrDefault();
     }
 
+    private FontFilterOption CreateFilterOption(string id, string resourceKey, string fallback) => new()
+    {
+        Id = id,
+        DisplayName = _localizationService.GetString(resourceKey, fallback)
+    };
+
     /// <summary>
     /// The flag is true only while the value is set and is reset in finally even if a handler
     /// throws. Zero or negative becomes 28, and the result is clamped to 12–72; for example, 100

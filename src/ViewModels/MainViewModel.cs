@@ -189,19 +189,7 @@ public partial class MainViewModel : ObservableObject
     private string selectedFontConflictSummaryText = string.Empty;
 
     [ObservableProperty]
-    private string selectedFontConflictDetailsText = string.Empty;
-
-    [ObservableProperty]
     private bool isCoverageBusy;
-
-    [ObservableProperty]
-    private bool isBusy;
-
-    [ObservableProperty]
-    private bool isActivationBatchRunning;
-
-    [ObservableProperty]
-    private string statusText = string.Empty;
 
     [RelayCommand]
     private async Task InitializeAsync()
