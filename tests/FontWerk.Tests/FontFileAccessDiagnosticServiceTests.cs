@@ -1,0 +1,39 @@
+/*
+ * File-access check: FontFileAccessDiagnosticService opens a free font copy exclusively and
+ * reports a blank path, a missing file and a file held open by another stream.
+ */
+using FontWerk.Services;
+using Xunit;
+
+namespace FontWerk.Tests;
+
+public sealed class FontFileAccessDiagnosticServiceTests
+{
+    private static string CopyDejaVuSans()
+    {
+        var path = Path.Combine(TestEnvironment.NewFolder(), "DejaVuSans.ttf");
+        File.Copy("/usr/share/fonts/truetype/dejavu/DejaVuSans.ttf", path);
+        return path;
+    }
+
+    [Fact]
+    public void FreeFileCanBeOpenedExclusively()
+    {
+        Assert.True(new FontFileAccessDiagnosticService().CanOpenForExclusiveWrite(CopyDejaVuSans(), out var message));
+        Assert.Null(message);
+    }
+
+    [Fact]
+    public void BlankMissingAndHeldFilesAreReported()
+    {
+        var service = new FontFileAccessDiagnosticService();
+        var path = CopyDejaVuSans();
+        using var held = File.OpenRead(path);
+
+        foreach (var candidate in new[] { " ", path + ".missing", path })
+        {
+            Assert.False(service.CanOpenForExclusiveWrite(candidate, out var message), candidate);
+            Assert.False(string.IsNullOrWhiteSpace(message), candidate);
+        }
+    }
+}
