@@ -156,6 +156,12 @@ public sealed partial class FontFolderViewModel : ObservableObject
     private int assignedFontCount;
 
     /// <summary>
+    /// Mirrors the tree item's selection, so a folder selected in code shows as selected.
+    /// </summary>
+    [ObservableProperty]
+    private bool isSelected;
+
+    /// <summary>
     /// For example, Name "Logos" with count 3 and Id 7 gives "Logos (3)". A count of 0, or a null
     /// Id, gives just "Logos".
     /// </summary>

@@ -467,6 +467,7 @@ public partial class MainViewModel
         await LoadFoldersAsync();
 
         await RefreshFolderAssignmentBadgesAsync();
+        await RefreshSelectedFolderFilterAsync();
 
         // Selection moves to the first remaining folder, or to null when none are left.
         SelectedFontFolder = FontFolders.FirstOrDefault();

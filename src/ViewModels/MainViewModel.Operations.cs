@@ -220,6 +220,11 @@ public partial class MainViewModel
         // Falls back to the first root, the "all fonts" entry, when no Id is given or the folder
         // no longer exists.
         var selected = selectedFolderId is { } folderId && folderMap.TryGetValue(folderId, out var found) ? found : FontFolders.FirstOrDefault();
+        if (selected is not null)
+        {
+            selected.IsSelected = true;
+        }
+
         SelectedFontFolder = selected;
     }
 
