@@ -10,20 +10,13 @@ namespace FontWerk.Tests;
 
 public sealed class FontCoverageServiceTests
 {
-    private static string CopyDejaVuSans()
-    {
-        var path = Path.Combine(TestEnvironment.NewFolder(), "DejaVuSans.ttf");
-        File.Copy("/usr/share/fonts/truetype/dejavu/DejaVuSans.ttf", path);
-        return path;
-    }
-
     [Fact]
     public async Task SampleTextPreviewMarksMissingGlyphsInSegments()
     {
         const string text = "Ab中c🚀\t";
         var codePoints = CharacterCoverageCodePointBuilder.FromText(text);
 
-        var result = await new FontCoverageService().AnalyzeAsync(CopyDejaVuSans(), "sample", codePoints);
+        var result = await new FontCoverageService().AnalyzeAsync(TestEnvironment.CopyDejaVu("DejaVuSans.ttf"), "sample", codePoints);
         var segments = PreviewTextSegmentBuilder.Build(text, result.MissingGlyphs.Select(g => g.CodePoint).ToHashSet());
 
         Assert.Equal(new[] { 0x4E2D, 0x1F680 }, result.MissingGlyphs.Select(g => g.CodePoint));
@@ -67,7 +60,7 @@ public sealed class FontCoverageServiceTests
     [Fact]
     public async Task ChangedFileIsReadAgain()
     {
-        var path = CopyDejaVuSans();
+        var path = TestEnvironment.CopyDejaVu("DejaVuSans.ttf");
         var service = new FontCoverageService();
         Assert.True((await service.AnalyzeAsync(path, "set", [0x416])).IsComplete);
 

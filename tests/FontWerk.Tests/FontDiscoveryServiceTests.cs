@@ -11,15 +11,12 @@ namespace FontWerk.Tests;
 
 public sealed class FontDiscoveryServiceTests
 {
-    private const string DejaVu = "/usr/share/fonts/truetype/dejavu/";
-
     [Fact]
     public async Task DiscoverAsyncListsEachFileOnceWithMetadataOrError()
     {
         var folder = TestEnvironment.NewFolder();
-        var book = Path.Combine(folder, "DejaVuSans.ttf");
-        File.Copy(DejaVu + "DejaVuSans.ttf", book);
-        File.Copy(DejaVu + "DejaVuSans-Bold.ttf", Path.Combine(folder, "DejaVuSans-Bold.ttf"));
+        var book = TestEnvironment.CopyDejaVu("DejaVuSans.ttf", folder);
+        TestEnvironment.CopyDejaVu("DejaVuSans-Bold.ttf", folder);
         File.WriteAllBytes(Path.Combine(folder, "broken.ttf"), [0, 1, 0, 0, 7]);
         File.WriteAllText(Path.Combine(folder, "readme.txt"), "no font");
 
@@ -40,9 +37,8 @@ public sealed class FontDiscoveryServiceTests
     public async Task DiscoverFilesAsyncReadsOnlyTheGivenFontFiles()
     {
         var folder = TestEnvironment.NewFolder();
-        var serif = Path.Combine(folder, "DejaVuSerif.ttf");
-        File.Copy(DejaVu + "DejaVuSerif.ttf", serif);
-        File.Copy(DejaVu + "DejaVuSans.ttf", Path.Combine(folder, "DejaVuSans.ttf"));
+        var serif = TestEnvironment.CopyDejaVu("DejaVuSerif.ttf", folder);
+        TestEnvironment.CopyDejaVu("DejaVuSans.ttf", folder);
         var text = Path.Combine(folder, "notes.txt");
         File.WriteAllText(text, "no font");
 

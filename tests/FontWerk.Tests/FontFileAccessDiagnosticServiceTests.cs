@@ -9,17 +9,10 @@ namespace FontWerk.Tests;
 
 public sealed class FontFileAccessDiagnosticServiceTests
 {
-    private static string CopyDejaVuSans()
-    {
-        var path = Path.Combine(TestEnvironment.NewFolder(), "DejaVuSans.ttf");
-        File.Copy("/usr/share/fonts/truetype/dejavu/DejaVuSans.ttf", path);
-        return path;
-    }
-
     [Fact]
     public void FreeFileCanBeOpenedExclusively()
     {
-        Assert.True(new FontFileAccessDiagnosticService().CanOpenForExclusiveWrite(CopyDejaVuSans(), out var message));
+        Assert.True(new FontFileAccessDiagnosticService().CanOpenForExclusiveWrite(TestEnvironment.CopyDejaVu("DejaVuSans.ttf"), out var message));
         Assert.Null(message);
     }
 
@@ -27,7 +20,7 @@ public sealed class FontFileAccessDiagnosticServiceTests
     public void BlankMissingAndHeldFilesAreReported()
     {
         var service = new FontFileAccessDiagnosticService();
-        var path = CopyDejaVuSans();
+        var path = TestEnvironment.CopyDejaVu("DejaVuSans.ttf");
         using var held = File.OpenRead(path);
 
         foreach (var candidate in new[] { " ", path + ".missing", path })

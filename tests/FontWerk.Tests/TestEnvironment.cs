@@ -1,6 +1,7 @@
 /*
  * Points the roaming application-data folder (XDG_CONFIG_HOME on Linux) at a fresh temporary
- * folder before any test runs, so settings, the folder library and logs never touch the real one.
+ * folder before any test runs, so settings, the folder library and logs never touch the real one,
+ * and copies the DejaVu test fonts into temporary folders.
  */
 using System.Runtime.CompilerServices;
 
@@ -22,6 +23,17 @@ internal static class TestEnvironment
     {
         var path = Path.Combine(Root, Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(path);
+        return path;
+    }
+
+    /// <summary>
+    /// Copies a font of Debian's fonts-dejavu-core into the folder, or into a new one, and returns
+    /// the copy's path.
+    /// </summary>
+    public static string CopyDejaVu(string fileName, string? folder = null)
+    {
+        var path = Path.Combine(folder ?? NewFolder(), fileName);
+        File.Copy(Path.Combine("/usr/share/fonts/truetype/dejavu", fileName), path);
         return path;
     }
 }
