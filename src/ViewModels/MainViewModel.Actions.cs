@@ -645,7 +645,7 @@ public partial class MainViewModel
             return;
 
         // The toggled font becomes the selected font before the change starts. Only this command's
-        // CanExecute is re-evaluated, not all activation bindings.
+        // CanExecute is re-evaluated here; all activation bindings are refreshed when it ends.
         SelectedFont = font;
         font.IsActivationChanging = true;
         ToggleFontActivationCommand.NotifyCanExecuteChanged();
@@ -671,7 +671,7 @@ public partial class MainViewModel
         finally
         {
             font.IsActivationChanging = false;
-            ToggleFontActivationCommand.NotifyCanExecuteChanged();
+            RefreshActivationBindings();
         }
     }
 }

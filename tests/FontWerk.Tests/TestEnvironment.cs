@@ -14,8 +14,9 @@ internal static class TestEnvironment
     [ModuleInitializer]
     internal static void Initialize()
     {
-        Directory.CreateDirectory(Root);
-        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Root, "config"));
+        // .NET returns an empty application-data path for a folder that does not exist.
+        var config = Directory.CreateDirectory(Path.Combine(Root, "config")).FullName;
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
     }
 
     /// <summary>Creates a new empty folder under the test root.</summary>
