@@ -33,7 +33,7 @@ public sealed class FontFileAccessDiagnosticService : IFontFileAccessDiagnosticS
             using var stream = new FileStream(
                 filePath,
                 FileMode.Open,
-                FileAccess.Read,
+                FileAccess.ReadWrite,
                 FileShare.None);
 
             return true;

@@ -68,7 +68,7 @@ public sealed class JsonSettingsService : ISettingsService
 
                 return settings;
             }
-            catch
+            catch (Exception exception) when (exception is not OperationCanceledException)
             {
                 return new AppSettings();
             }

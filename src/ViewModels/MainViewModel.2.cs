@@ -356,6 +356,7 @@ public partial class MainViewModel : ObservableObject
             return;
         }
 
+        string folderName = SelectedFontFolder.Name;
         SampleTextPreset? preset = SelectedSampleTextPreset;
         IReadOnlyList<int> requiredCodePoints = CharacterCoverageCodePointBuilder.FromPreset(preset, SampleText);
         string scopeName = preset?.DisplayName ?? _localizationService.GetString("Coverage.Scope.SelectedRange", "ausgewählter Zeichenbereich");
@@ -374,7 +375,7 @@ public partial class MainViewModel : ObservableObject
         {
             IsCoverageBusy = true;
             FolderCoverageResults.Clear();
-            FolderCoverageSummaryText = _localizationService.Format("Coverage.Folder.CheckingFormat", SelectedFontFolder.Name);
+            FolderCoverageSummaryText = _localizationService.Format("Coverage.Folder.CheckingFormat", folderName);
 
             IReadOnlyCollection<string> paths = await _fontLibraryService.GetFontPathsForFolderTreeAsync(folderId);
             // Paths with no loaded entry become placeholders, so every path in the tree gets a
@@ -387,7 +388,7 @@ public partial class MainViewModel : ObservableObject
             // This return is inside the try block, so finally still clears IsCoverageBusy.
             if (fonts.Length == 0)
             {
-                FolderCoverageSummaryText = _localizationService.Format("Coverage.Folder.NoFontsFormat", SelectedFontFolder.Name);
+                FolderCoverageSummaryText = _localizationService.Format("Coverage.Folder.NoFontsFormat", folderName);
                 SetFolderCoverageStatus(folderId, FolderCoverageStatus.Failed);
                 return;
             }
@@ -459,7 +460,7 @@ public partial class MainViewModel : ObservableObject
 
             SetFolderCoverageStatus(folderId, folderStatus);
 
-            FolderCoverageSummaryText = _localizationService.Format("Coverage.Folder.ResultFormat", SelectedFontFolder.Name, scopeName, complete, incomplete, failed, fonts.Length);
+            FolderCoverageSummaryText = _localizationService.Format("Coverage.Folder.ResultFormat", folderName, scopeName, complete, incomplete, failed, fonts.Length);
             StatusText = FolderCoverageSummaryText;
         }
         finally

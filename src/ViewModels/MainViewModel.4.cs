@@ -391,7 +391,9 @@ public partial class MainViewModel : ObservableObject
         font.IsTemporarilyActive = false;
         if (!suppressStatus)
         {
-            StatusText = _localizationService.Format("Status.FontDeactivatedFormat", font.DisplayName);
+            StatusText = result.Succeeded
+                ? _localizationService.Format("Status.FontDeactivatedFormat", font.DisplayName)
+                : _localizationService.Format("Status.FontDeactivationFailedFormat", font.DisplayName, result.ErrorMessage);
         }
         RefreshActivationBindings();
         return result.Succeeded;

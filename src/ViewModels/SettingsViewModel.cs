@@ -28,7 +28,7 @@ public partial class SettingsViewModel : ObservableObject
     private AppLanguage _persistedLanguage;
     private bool _isInitializing;
     /// <summary>
-    /// True once SaveAsync has run since the last InitializeAsync; while it is set,
+    /// True from SaveAsync until the theme or language selection changes again; while it is set,
     /// RestoreAppearancePreview leaves the current appearance alone.
     /// </summary>
     private bool _appearancePreviewCommitted;
@@ -104,6 +104,7 @@ public partial class SettingsViewModel : ObservableObject
 
         // Applied at once as an unsaved preview, which RestoreAppearancePreview undoes unless
         // SaveAsync runs first.
+        _appearancePreviewCommitted = false;
         _themeService.ApplyTheme(value);
     }
 
@@ -114,6 +115,7 @@ public partial class SettingsViewModel : ObservableObject
             return;
         }
 
+        _appearancePreviewCommitted = false;
         _localizationService.ApplyLanguage(value);
     }
 
@@ -145,15 +147,15 @@ public partial class SettingsViewModel : ObservableObject
         _persistedLanguage = _settings.Language;
         _appearancePreviewCommitted = true;
         // Applies the saved values again after marking the preview committed, so later
-        // RestoreAppearancePreview calls do nothing until InitializeAsync runs.
+        // RestoreAppearancePreview calls do nothing until the theme or language changes again.
         _localizationService.ApplyLanguage(_settings.Language);
         _themeService.ApplyTheme(_settings.Theme);
     }
 
     public void RestoreAppearancePreview()
     {
-        // There is nothing to undo during loading or after a save; otherwise language and theme
-        // return to the values last loaded or saved.
+        // There is nothing to undo during loading or right after a save; otherwise language and
+        // theme return to the values last loaded or saved.
         if (_isInitializing || _appearancePreviewCommitted)
         {
             return;

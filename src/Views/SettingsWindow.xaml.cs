@@ -46,11 +46,10 @@ public partial class SettingsWindow : Window
         if (DataContext is SettingsViewModel viewModel && viewModel.SaveCommand.CanExecute(null))
         {
             await viewModel.SaveCommand.ExecuteAsync(null);
+            // Set after the await, and only when SaveCommand was allowed to run.
+            DialogResult = true;
+            Close();
         }
-
-        // Set after the await, whether or not SaveCommand was allowed to run.
-        DialogResult = true;
-        Close();
     }
 
     private void OnCloseClicked(object sender, RoutedEventArgs e) => Close();

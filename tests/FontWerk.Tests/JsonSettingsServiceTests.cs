@@ -1,10 +1,12 @@
 /*
  * Settings: JsonSettingsService saves settings.json under the test's roaming app-data folder and
- * loads it back; a missing or malformed file loads the defaults.
+ * loads it back; a missing or malformed file loads the defaults. The settings screen reverts an
+ * unsaved preview to the saved appearance when it closes.
  */
 using System.Text.Json;
 using FontWerk.Models;
 using FontWerk.Services;
+using FontWerk.ViewModels;
 using Xunit;
 
 namespace FontWerk.Tests;
@@ -51,5 +53,34 @@ public sealed class JsonSettingsServiceTests
         var loaded = await service.LoadAsync();
 
         Assert.Equal(JsonSerializer.Serialize(new AppSettings()), JsonSerializer.Serialize(loaded));
+    }
+
+    [Fact]
+    public async Task PreviewAfterSaveRevertsToSavedAppearanceOnClose()
+    {
+        var recorder = new AppearanceRecorder();
+        var viewModel = new SettingsViewModel(new JsonSettingsService(), recorder, recorder, recorder);
+        await viewModel.InitializeCommand.ExecuteAsync(null);
+        viewModel.SelectedTheme = AppTheme.Dark;
+        viewModel.SelectedLanguage = AppLanguage.French;
+        await viewModel.SaveCommand.ExecuteAsync(null);
+
+        viewModel.SelectedTheme = AppTheme.Light;
+        viewModel.SelectedLanguage = AppLanguage.Italian;
+        viewModel.RestoreAppearancePreview();
+
+        Assert.Equal((AppTheme.Dark, AppLanguage.French), (recorder.Theme, recorder.Language));
+    }
+
+    private sealed class AppearanceRecorder : IThemeService, ILocalizationService, IStartupService
+    {
+        public AppTheme Theme { get; private set; }
+        public AppLanguage Language { get; private set; }
+        public void ApplyTheme(AppTheme theme) => Theme = theme;
+        public void ApplyLanguage(AppLanguage language) => Language = language;
+        public string GetString(string resourceKey, string fallback = "") => fallback;
+        public string Format(string resourceKey, params object[] arguments) => resourceKey;
+        public Task<bool> IsEnabledAsync(CancellationToken cancellationToken = default) => Task.FromResult(false);
+        public Task SetEnabledAsync(bool enabled, CancellationToken cancellationToken = default) => Task.CompletedTask;
     }
 }
