@@ -9,7 +9,6 @@
  * WindowPlacementSettings, every type is fixed once constructed.
  */
 using System.Text;
-using Microsoft.Data.Sqlite;
 
 namespace FontWerk.Models;
 

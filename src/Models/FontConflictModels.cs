@@ -1,4 +1,0 @@
-using System.Windows;
-using CommunityToolkit.Mvvm.ComponentModel;
-
-namespace FontWerk.Models;
