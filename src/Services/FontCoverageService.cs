@@ -120,7 +120,7 @@ public sealed class FontCoverageService : IFontCoverageService
         IReadOnlySet<int> codePoints = OpenTypeCmapReader.ReadSupportedCodePoints(fontFilePath);
         // Copying into a new set keeps the cached set separate from whatever object the reader
         // returned.
-        HashSet<int> immutableCodePoints = new(codePoints);
+        HashSet<int> cachedCodePoints = new(codePoints);
         
         lock (_cacheLock)
         {
@@ -129,10 +129,10 @@ public sealed class FontCoverageService : IFontCoverageService
             _cache[cacheKey] = new CachedFontCoverage(
                 fileInfo.LastWriteTimeUtc,
                 fileInfo.Length,
-                immutableCodePoints);
+                cachedCodePoints);
         }
 
-        return immutableCodePoints;
+        return cachedCodePoints;
     }
 
     private sealed record CachedFontCoverage(DateTime LastWriteTimeUtc, long Length, IReadOnlySet<int> CodePoints);

@@ -716,7 +716,7 @@ public sealed class FontDiscoveryService : IFontDiscoveryService
                 var length = ReadUInt16(data, recordOffset + 8);
                 var offset = ReadUInt16(data, recordOffset + 10);
 
-                var pos = checked((int)stringStorageStart + offset);
+                var pos = checked(stringStorageStart + offset);
                 // Strings outside the table or the file are skipped record by record, not treated
                 // as fatal.
                 if (pos < tableOffset || pos + length > tableOffset + table.Length || pos + length > data.Length)

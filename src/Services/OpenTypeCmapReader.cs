@@ -334,10 +334,10 @@ internal static class OpenTypeCmapReader
                 continue;
             }
 
-            // codeUInt is a ushort, so the extra 0xFFFF test stops the loop before the increment
+            // code is a ushort, so the extra 0xFFFF test stops the loop before the increment
             // would wrap to 0 and loop forever when endCode is 0xFFFF; code 0xFFFF itself is never
             // added.
-            for (var codeUInt = startCode; codeUInt <= endCode && codeUInt != 0xFFFF; codeUInt++)
+            for (var code = startCode; code <= endCode && code != 0xFFFF; code++)
             {
                 ushort glyphIndex;
 
@@ -345,13 +345,13 @@ internal static class OpenTypeCmapReader
                 {
                     // Direct mapping adds idDelta modulo 65536: code 0x41 with idDelta -29 gives
                     // glyph 36.
-                    glyphIndex = unchecked((ushort)(codeUInt + idDelta));
+                    glyphIndex = unchecked((ushort)(code + idDelta));
                 }
                 else
                 {
                     // Format 4 glyph index lookup formula:
                     // address = &idRangeOffset[i] + idRangeOffset[i] + (c - startCode[i]) * 2
-                    var glyphOffset = idRangeOffsetPointer + idRangeOffset + (codeUInt - startCode) * 2;
+                    var glyphOffset = idRangeOffsetPointer + idRangeOffset + (code - startCode) * 2;
 
                     // An address outside this subtable or the file skips only this one code; the
                     // rest of the segment is still read.
@@ -371,7 +371,7 @@ internal static class OpenTypeCmapReader
 
                 if (glyphIndex != 0)
                 {
-                    result.Add(codeUInt);
+                    result.Add(code);
                 }
             }
         }
@@ -530,14 +530,13 @@ internal static class OpenTypeCmapReader
                 continue;
             }
 
-            var safeStart = startCharCode;
             // Clamping to 0x10FFFF also keeps the uint counter from wrapping at uint.MaxValue; a
-            // group starting above the limit gives safeStart > safeEnd and adds nothing.
+            // group starting above the limit gives startCharCode > safeEnd and adds nothing.
             var safeEnd = Math.Min(endCharCode, 0x10FFFFu);
 
             // Avoid pathological loops if a font file declares absurd ranges.
             // For realistic glyph coverage this is more than enough.
-            for (var code = safeStart; code <= safeEnd; code++)
+            for (var code = startCharCode; code <= safeEnd; code++)
             {
                 uint glyphIndex;
 

@@ -57,8 +57,7 @@ public sealed class ResourceDictionaryLocalizationService : ILocalizationService
     private static void ReplaceDictionary(string marker, string relativePath)
     {
         var dictionaries = Application.Current.Resources.MergedDictionaries;
-        var untypedSource = new Func<ResourceDictionary, bool>(dictionary => dictionary.Source?.OriginalString.Contains(marker, StringComparison.OrdinalIgnoreCase) == true);
-        var existing = dictionaries.FirstOrDefault(d => untypedSource(d));
+        var existing = dictionaries.FirstOrDefault(dictionary => dictionary.Source?.OriginalString.Contains(marker, StringComparison.OrdinalIgnoreCase) == true);
         if (existing is not null) dictionaries.Remove(existing);
         dictionaries.Insert(0, new ResourceDictionary { Source = new Uri(relativePath, UriKind.Relative) });
     }

@@ -142,7 +142,7 @@ public sealed class WindowsFontActivationService : IFontActivationService
         {
             // Task.Run moves the blocking Win32 calls and the broadcast off the caller's thread;
             // the token is checked once before starting, not during the calls.
-            FontActivationResult result = await Task.Run(
+            return await Task.Run(
                 () =>
                 {
                     cancellationToken.ThrowIfCancellationRequested();
@@ -155,8 +155,6 @@ public sealed class WindowsFontActivationService : IFontActivationService
 
                     return activationResult;
                 }).ConfigureAwait(false);
-
-            return result;
         }
         finally
         {
@@ -176,9 +174,8 @@ public sealed class WindowsFontActivationService : IFontActivationService
 
         try
         {
-            IReadOnlyList<FontActivationResult> result = await Task.Run(
+            return await Task.Run(
                 () => ActivateFontsCore(paths, progress, cancellationToken)).ConfigureAwait(false);
-            return result;
         }
         finally
         {
@@ -217,7 +214,7 @@ public sealed class WindowsFontActivationService : IFontActivationService
 
         try
         {
-            FontActivationResult result = await Task.Run(
+            return await Task.Run(
                 () =>
                 {
                     cancellationToken.ThrowIfCancellationRequested();
@@ -230,8 +227,6 @@ public sealed class WindowsFontActivationService : IFontActivationService
 
                     return deactivationResult;
                 }).ConfigureAwait(false);
-
-            return result;
         }
         finally
         {
@@ -250,9 +245,8 @@ public sealed class WindowsFontActivationService : IFontActivationService
 
         try
         {
-            IReadOnlyList<FontActivationResult> result = await Task.Run(
+            return await Task.Run(
                 () => DeactivateFontsCore(paths, progress, cancellationToken)).ConfigureAwait(false);
-            return result;
         }
         finally
         {
@@ -293,9 +287,8 @@ public sealed class WindowsFontActivationService : IFontActivationService
             // between this read and the batch.
             string[] activePaths = GetTrackedPaths();
 
-            IReadOnlyList<FontActivationResult> result = await Task.Run(
+            return await Task.Run(
                 () => DeactivateFontsCore(activePaths, progress, cancellationToken)).ConfigureAwait(false);
-            return result;
         }
         finally
         {
