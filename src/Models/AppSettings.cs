@@ -39,7 +39,7 @@ public sealed class AppSettings
     public string SampleText { get; set; } = "Franz jagt im komplett verwahrlosten Taxi quer durch Bayern. 0123456789";
 
     /// <summary>Stores the selected sample-text preset so it can be restored after restart.</summary>
-    public string SampleTextPresetId { get; set; } = "custom";
+    public string SampleTextPresetId { get; set; } = SampleTextPreset.CustomId;
 
     /// <summary>
     /// Starts as a fresh placement object, so a new settings instance never holds a null placement.

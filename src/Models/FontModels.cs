@@ -425,7 +425,7 @@ public sealed class SpecimenSheetPageSnapshot
             // shown.
             var typeface = new Typeface(
                 PreviewFontFamily,
-                System.Windows.FontStyles.Normal,
+                FontStyles.Normal,
                 FontWeights.Normal,
                 FontStretches.Normal);
             for (double size = 40; size >= 20; size--)
@@ -435,7 +435,7 @@ public sealed class SpecimenSheetPageSnapshot
                 var formatted = new FormattedText(
                     FontName,
                     System.Globalization.CultureInfo.CurrentCulture,
-                    System.Windows.FlowDirection.LeftToRight,
+                    FlowDirection.LeftToRight,
                     typeface,
                     size,
                     Brushes.Black,

@@ -339,7 +339,7 @@ public partial class MainViewModel : ObservableObject
         string scopeName = preset?.DisplayName ?? _localizationService.GetString("Coverage.Scope.SelectedRange", "ausgewählter Zeichenbereich");
 
         await AnalyzeCoverageAsync(
-            preset?.Id ?? "custom",
+            preset?.Id ?? SampleTextPreset.CustomId,
             requiredCodePoints,
             scopeName);
     }
@@ -408,7 +408,7 @@ public partial class MainViewModel : ObservableObject
                     result = new FontCoverageResult
                     {
                         FontFilePath = font.FilePath,
-                        CoverageSetId = preset?.Id ?? "custom",
+                        CoverageSetId = preset?.Id ?? SampleTextPreset.CustomId,
                         RequiredCount = requiredCodePoints.Count,
                         SupportedCount = 0,
                         ErrorMessage = _localizationService.GetString("Coverage.FontFileUnavailable", "Schriftdatei nicht verfügbar."),
@@ -420,7 +420,7 @@ public partial class MainViewModel : ObservableObject
                     // soon as its result arrives.
                     result = await _fontCoverageService.AnalyzeAsync(
                         font.FilePath,
-                        preset?.Id ?? "custom",
+                        preset?.Id ?? SampleTextPreset.CustomId,
                         requiredCodePoints);
                 }
 
@@ -509,7 +509,7 @@ public partial class MainViewModel : ObservableObject
             RefreshFontConflictAnalysisCore();
             FolderCoverageSummaryText = _localizationService.Format("ProjectSheet.PreparingFormat", GetProjectDisplayName(folder));
             StatusText = FolderCoverageSummaryText;
-            FontWerk.Models.ProjectSheetSnapshot projectSheet = await CreateProjectSheetSnapshotAsync(folder, preset, sampleText);
+            ProjectSheetSnapshot projectSheet = await CreateProjectSheetSnapshotAsync(folder, preset, sampleText);
             // The snapshot builder overwrites the summary with per-font progress. The coverage
             // summary is restored here, and again in finally when an exception interrupts.
             FolderCoverageSummaryText = checkedSummary;
@@ -549,14 +549,14 @@ public partial class MainViewModel : ObservableObject
     /// fonts with equal names keep a stable order. Range coverage comes from FolderCoverageResults,
     /// while sample-text coverage is analysed here for each font.
     /// </summary>
-    private async Task<FontWerk.Models.ProjectSheetSnapshot> CreateProjectSheetSnapshotAsync(
+    private async Task<ProjectSheetSnapshot> CreateProjectSheetSnapshotAsync(
         FontFolderViewModel folder,
         SampleTextPreset preset,
         string sampleText)
     {
         if (folder.Id is not long folderId)
         {
-            return new FontWerk.Models.ProjectSheetSnapshot();
+            return new ProjectSheetSnapshot();
         }
 
         IReadOnlyCollection<string> paths = await _fontLibraryService.GetFontPathsForFolderTreeAsync(folderId);
@@ -653,7 +653,7 @@ public partial class MainViewModel : ObservableObject
             });
         }
 
-        return new FontWerk.Models.ProjectSheetSnapshot
+        return new ProjectSheetSnapshot
         {
             DisplayTitle = _localizationService.Format("ProjectSheet.DocumentTitleFormat", projectDisplayName),
             DefaultPdfFileName = CreateProjectSheetPdfFileName(projectDisplayName),

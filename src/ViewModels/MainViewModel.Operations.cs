@@ -165,7 +165,7 @@ public partial class MainViewModel
         var availableAssignmentCounts = await GetAvailableFolderAssignmentCountsAsync();
         // The "all fonts" entry has a null Id; RefreshSelectedFolderFilterAsync treats a null Id
         // as no folder restriction.
-        var allFonts = new FontFolderViewModel(
+        var allFontsFolder = new FontFolderViewModel(
             null,
             _localizationService.GetString("Folders.AllFonts", "Alle Schriften"),
             null,
@@ -200,7 +200,7 @@ public partial class MainViewModel
 
         FontFolders.Clear();
         // The "all fonts" entry always stays the first root.
-        FontFolders.Add(allFonts);
+        FontFolders.Add(allFontsFolder);
         // Children are appended in this order, so SortOrder and then the name set the order within
         // every parent. A folder whose parent Id is not in the map is shown as a root instead of
         // being dropped.
@@ -240,7 +240,7 @@ public partial class MainViewModel
             return new Dictionary<long, int>();
         }
 
-        var byPath = await _fontLibraryService.GetFolderAssignmentsByFontPathAsync();
+        var assignmentsByPath = await _fontLibraryService.GetFolderAssignmentsByFontPathAsync();
         var counts = new Dictionary<long, int>();
         // Paths are de-duplicated case-insensitively so the same file listed twice counts only
         // once.
@@ -248,7 +248,7 @@ public partial class MainViewModel
             .Where(path => !string.IsNullOrWhiteSpace(path))
             .Distinct(StringComparer.OrdinalIgnoreCase))
         {
-            if (!byPath.TryGetValue(filePath, out var assignedFolders))
+            if (!assignmentsByPath.TryGetValue(filePath, out var assignedFolders))
             {
                 continue;
             }

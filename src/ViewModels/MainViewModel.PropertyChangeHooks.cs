@@ -109,7 +109,7 @@ public partial class MainViewModel : ObservableObject
             }
         }
 
-        _settings.SampleTextPresetId = SelectedSampleTextPreset?.Id ?? "custom";
+        _settings.SampleTextPresetId = SelectedSampleTextPreset?.Id ?? SampleTextPreset.CustomId;
         // The save is not awaited, so the rest of the hook runs straight away.
         _ = _settingsService.SaveAsync(_settings);
         OnPropertyChanged("SpecimenSelectedRangeTitle");

@@ -240,7 +240,7 @@ public partial class MainViewModel : ObservableObject
             // The settings are written back with the resolved id. An unknown id becomes the custom
             // preset's id, or "custom" when no custom preset exists.
             _settings.SampleText = SampleText;
-            _settings.SampleTextPresetId = selectedPreset?.Id ?? "custom";
+            _settings.SampleTextPresetId = selectedPreset?.Id ?? SampleTextPreset.CustomId;
 
             // Change notifications for the specimen properties are raised explicitly after the
             // sample text has been set.

@@ -41,7 +41,7 @@ public partial class MainViewModel : ObservableObject
     /// Full discovery result, replaced on every refresh; `Fonts` holds the entries actually shown,
     /// and the status line reports both counts.
     /// </summary>
-    private IReadOnlyList<FontWerk.Models.FontFileInfo> _allFonts = Array.Empty<FontWerk.Models.FontFileInfo>();
+    private IReadOnlyList<FontFileInfo> _allFonts = Array.Empty<FontFileInfo>();
     private IReadOnlyCollection<string> _selectedFolderFontPaths = Array.Empty<string>();
     private readonly Dictionary<long, FolderCoverageStatus> _folderCoverageStatuses = new();
     private bool _isInitializingSampleText;
@@ -110,10 +110,10 @@ public partial class MainViewModel : ObservableObject
     [ObservableProperty]
     private FontFolderViewModel? selectedFontFolder;
 
-    public ObservableCollection<FontWerk.Models.FontFileInfo> Fonts { get; } = new();
+    public ObservableCollection<FontFileInfo> Fonts { get; } = new();
 
     [ObservableProperty]
-    private FontWerk.Models.FontFileInfo? selectedFont;
+    private FontFileInfo? selectedFont;
 
     [ObservableProperty]
     private string searchText = string.Empty;
@@ -122,7 +122,7 @@ public partial class MainViewModel : ObservableObject
     private string sampleText = string.Empty;
 
     [ObservableProperty]
-    private IReadOnlyList<Models.PreviewTextSegment> sampleTextPreviewSegments = Array.Empty<Models.PreviewTextSegment>();
+    private IReadOnlyList<PreviewTextSegment> sampleTextPreviewSegments = Array.Empty<PreviewTextSegment>();
 
     public ObservableCollection<SampleTextPreset> SampleTextPresets { get; } = new();
 

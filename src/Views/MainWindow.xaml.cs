@@ -131,7 +131,7 @@ public partial class MainWindow : Window
         catch (Exception ex)
         {
             // A failed save must not keep the window from closing.
-            FontWerk.Services.ApplicationLog.Error("Saving the main window placement failed.", ex);
+            ApplicationLog.Error("Saving the main window placement failed.", ex);
         }
         finally
         {
